@@ -156,6 +156,27 @@ namespace Norvovio.EncoderBot
 		#region Methods
 
 		/// <summary>
+		/// Creates the encoder with one source group that reads the source file with the profile and
+		/// writes the output file.
+		/// </summary>
+		private void InitializeEncoder()
+		{
+			_encoder = new WMEncoder();
+
+			IWMEncSourceGroup sourceGroup = _encoder.SourceGroupCollection.Add("SG_1");
+			_encoderVideoSource = (IWMEncVideoSource2)sourceGroup.AddSource(WMENC_SOURCE_TYPE.WMENC_VIDEO);
+			_encoderVideoSource.SetInput(_sourcePath, "", "");
+
+			// A file that is not a profile throws here, so the item is not created.
+			WMEncProfile2 profile = new WMEncProfile2();
+			profile.LoadFromFile(_profilePath);
+			sourceGroup.set_Profile(profile);
+
+			_encoder.File.LocalFileName = _outputPath;
+			_encoder.OnStateChange += new _IWMEncoderEvents_OnStateChangeEventHandler(Encoder_OnStateChange);
+		}
+
+		/// <summary>
 		/// Given an output directory, generate a full output path from the source file name and the profile name,
 		/// with the extension (wmv).
 		/// </summary>
