@@ -1,0 +1,127 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Norvovio.EncoderBot.Tests
+{
+	public class EncodingTests : ProgramFolderTest
+	{
+		private readonly string _output;
+		private readonly string _profile1 = EncoderBotConfiguration.DefaultProfiles[0].ToString();
+		private readonly string _profile2 = EncoderBotConfiguration.DefaultProfiles[1].ToString();
+
+		public EncodingTests()
+		{
+			_output = Path.Combine(Folder, "out");
+		}
+
+		/// <summary>
+		/// Starts the main window with the given media files, the first two default profiles and the
+		/// output folder, and clicks Encode while the answer watches the encoding dialog.
+		/// </summary>
+		private void EncodeFromMainWindow(string[] mediaFiles, Func<Form, bool> answer)
+		{
+			Directory.CreateDirectory(_output);
+			ArrayList profiles = new ArrayList(new[] { _profile1, _profile2 });
+			EncoderBotConfiguration.WriteConfigurationFile(new ArrayList(mediaFiles), profiles, _output);
+			using (EncoderBot window = new EncoderBot()) {
+				window.Show();
+				User.Answering(User.Find<Button>(window, "_buttonEncode").PerformClick, answer);
+			}
+		}
+
+		private static string Status(Form dialog)
+		{
+			return User.Find<Label>(dialog, "_labelStatus").Text;
+		}
+
+		private string OutputOf(string mediaFile, string profile)
+		{
+			return Path.Combine(_output, Path.GetFileNameWithoutExtension(mediaFile) + "_" + Path.GetFileNameWithoutExtension(profile) + ".wmv");
+		}
+
+		[Fact]
+		public void EncodeWritesEveryFileWithEveryProfileAndShowsProgress()
+		{
+			string a = NewFile("a.avi", 150000), b = NewFile("b.avi", 120000);
+			List<string> statuses = new List<string>();
+			int progress = 0;
+			EncodeFromMainWindow(new[] { a, b }, delegate(Form dialog) {
+				if (statuses.LastOrDefault() != Status(dialog))
+					statuses.Add(Status(dialog));
+				if (Status(dialog).StartsWith("Encoding"))
+					progress = Math.Max(progress, User.Find<ProgressBar>(dialog, "_progressBarCurrentFile").Value);
+				return Status(dialog).StartsWith("Idle") && User.Click(dialog, "_buttonDone");
+			});
+
+			Assert.Equal(new[] { "Encoding file 1 of 4...", "Encoding file 2 of 4...", "Encoding file 3 of 4...", "Encoding file 4 of 4...", "Idle - Encoding Completed!" },
+				statuses.Where(s => !s.StartsWith("Building")));
+			Assert.InRange(progress, 1, 100);
+			string log = File.ReadAllText(EncodingLog.LogFilePath);
+			foreach (string mediaFile in new[] { a, b })
+				foreach (string profile in new[] { _profile1, _profile2 }) {
+					Assert.Equal(File.ReadAllBytes(mediaFile), File.ReadAllBytes(OutputOf(mediaFile, profile)));
+					Assert.Contains("Encoding: " + OutputOf(mediaFile, profile), log);
+				}
+		}
+
+		[Fact]
+		public void CancelEndsTheRunAndStartsNoFurtherItem()
+		{
+			string a = NewFile("a.avi", 300000);
+			bool clicked = false;
+			string status = null;
+			EncodeFromMainWindow(new[] { a }, delegate(Form dialog) {
+				status = Status(dialog);
+				if (!clicked && status.StartsWith("Encoding file 1"))
+					clicked = User.Click(dialog, "_buttonCancel");
+				return status.StartsWith("Idle") && User.Click(dialog, "_buttonDone");
+			});
+
+			Assert.Equal("Idle - Canceled By User", status);
+			Assert.Contains("Encoding canceled by user", File.ReadAllText(EncodingLog.LogFilePath));
+			Assert.InRange(new FileInfo(OutputOf(a, _profile1)).Length, 0, 299999);
+			Assert.False(File.Exists(OutputOf(a, _profile2)));
+		}
+
+		[Fact]
+		public void QueuePairsEveryFileWithEveryProfileFileByFile()
+		{
+			string a = NewFile("a.avi", 1000), b = NewFile("b.avi", 1000);
+			EncodingManager manager = new EncodingManager(new ArrayList { a, b }, new ArrayList { _profile1, _profile2 }, Folder);
+			List<string> items = new List<string>();
+			ManualResetEvent completed = new ManualResetEvent(false);
+			EncodeEventHandler record = delegate(object sender, EncodeEventArgs e) {
+				items.Add(manager.CurrentFilePosition + "/" + manager.TotalFileCount + " " + Path.GetFileName(e.Item.SourcePath) + " " + Path.GetFileName(e.Item.ProfilePath));
+			};
+			manager.NextItem += record;
+			manager.Completed += delegate { completed.Set(); };
+			manager.LoadEncodingQueue();
+			record(manager, new EncodeEventArgs(manager.CurrentEncodeItem));
+			manager.Encode();
+			Assert.True(completed.WaitOne(10000));
+			EncodingLog.FinalizeLog();
+
+			Assert.Equal(new[] { "1/4 a.avi vod_56_7.prx", "2/4 a.avi vod_56_9.prx", "3/4 b.avi vod_56_7.prx", "4/4 b.avi vod_56_9.prx" }, items);
+			Assert.False(manager.Encoding);
+		}
+
+		[Fact]
+		public void FileThatIsNotAProfileIsSkippedAndLogged()
+		{
+			string a = NewFile("a.avi", 1000), bad = NewFile("bad.prx", 100);
+			EncodingManager manager = new EncodingManager(new ArrayList { a }, new ArrayList { bad, _profile1 }, Folder);
+			manager.LoadEncodingQueue();
+			EncodingLog.FinalizeLog();
+
+			Assert.Equal(1, manager.TotalFileCount);
+			Assert.Equal(_profile1, manager.CurrentEncodeItem.ProfilePath);
+			Assert.Contains("Could not add " + a + " with the profile " + bad, File.ReadAllText(EncodingLog.LogFilePath));
+		}
+	}
+}
