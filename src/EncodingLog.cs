@@ -42,11 +42,14 @@ namespace Norvovio.EncoderBot {
 		}
 
 		/// <summary>
-		/// Closes the log and closes the file.
+		/// Closes the log and closes the file, if a log is open.
 		/// </summary>
 		public static void FinalizeLog() {
-			// This clears up our log.
-			Log.Close();
+			// This clears up our log; Log is null until the next InitializeLog.
+			if (Log != null) {
+				Log.Close();
+				Log = null;
+			}
 		}
 	}
 }

@@ -30,8 +30,8 @@ namespace Norvovio.EncoderBot
 		/// <param name="sender">The object this event originated from - should always be AppDomain.CurrentDomain.</param>
 		/// <param name="e">Event args that hold the information about the exception thrown.</param>
 		private static void UnhandledExceptionHandler(object sender, UnhandledExceptionEventArgs e) {
-			// Closing the log and showing the message share one try block. If FinalizeLog throws,
-			// for example because no log was created, no message is shown.
+			// Closing the log and showing the message share one try block. FinalizeLog does
+			// nothing when no log was created, so the message is still shown.
 			try {
 				// Try to close the log if we can..
 				EncodingLog.FinalizeLog();
