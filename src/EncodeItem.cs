@@ -207,7 +207,8 @@ namespace Norvovio.EncoderBot
 
 		/// <summary>
 		/// This method explicitly starts the encoding process. Progress is reported through the
-		/// EncodingProgressUpdated event and completion through the EncodingCompleted event.
+		/// EncodingProgressUpdated event and completion through the EncodingCompleted event; an
+		/// encoding that cannot start throws.
 		/// </summary>		
 		public void Encode()
 		{
@@ -225,15 +226,18 @@ namespace Norvovio.EncoderBot
 				
 					EncodingLog.Log.WriteLine(DateTime.Now + " - Encoding: " + _outputPath );
 					_encoder.Start();
-					// If Start throws, _encoding stays false and only the log records the error,
-					// so no started, completed or canceled event is raised for this item.
+					// If Start throws, _encoding stays false, the timer stops, and the error is
+					// logged and thrown to the caller; no started, completed or canceled event is
+					// raised for this item.
 					_encoding = true;
 					OnEncodingStarted(new EventArgs());
 				}
 				catch (Exception e)
 				{
+					_timerProgress.Enabled = false;
 					EncodingLog.Log.WriteLine("{0} - Error while encoding {1}:  {2}", 
 						DateTime.Now, _outputPath, e.Message);
+					throw;
 				}
 			}
 		}			

@@ -134,8 +134,9 @@ namespace Norvovio.EncoderBot {
 				// original error kept as the inner exception.
 				try {
 					Directory.CreateDirectory(outputDirectory);
-					// Write it to the log.
-					EncodingLog.Log.WriteLine("The outputDirectory did not exist so it was created at {0}.",outputDirectory);
+					// Write it to the log, if one is open; LoadEncodingQueue creates the log of a run.
+					if (EncodingLog.Log != null)
+						EncodingLog.Log.WriteLine("The outputDirectory did not exist so it was created at {0}.",outputDirectory);
 				} catch (Exception e) {
 					// Couldn't make it - throw an exception..
 					throw new ArgumentException(String.Format("Unable to create outputDirectory: {0}",outputDirectory),"outputDirectory",e);
@@ -167,13 +168,18 @@ namespace Norvovio.EncoderBot {
 				// Set our flag to signal that we are working...
 				_working = true;
 
-				// Create our static log.
-				EncodingLog.InitializeLog();
+				// Create our static log. Without it nothing can be logged, so the queue is not built.
+				if (!EncodingLog.InitializeLog()) {
+					_working = false;
+					throw new IOException("Unable to open the log file: " + EncodingLog.LogFilePath);
+				}
 				
 				// Clear out our list -- if it is already empty - this won't do anything.
 				_encodingQueue.Clear();
+				// A new queue starts at its first file.
+				_currentFilePosition = 1;
 				// Everything logged here goes through EncodingLog.Log, which InitializeLog has
-				// just tried to create.
+				// just created.
 				EncodingLog.Log.WriteLine(DateTime.Now+" - Building Encoding Queue");
 
 				// Pull all the media files out.  For each file we need to run through each of the profiles.
@@ -232,15 +238,21 @@ namespace Norvovio.EncoderBot {
 		}
 
 		/// <summary>
-		/// Handlers are attached here, so each item must be passed in only once.
+		/// Handlers are attached here; any attached by an earlier call for the same item are removed first.
 		/// </summary>
 		private void EncodeFile(EncodeItem item) {
+			item.EncodingCanceled -= new EventHandler(CurrentEncodeItem_EncodingCanceled);
+			item.EncodingCompleted -= new EventHandler(CurrentEncodeItem_EncodingCompleted);
 			// Register for an event if the encoder finishes - to kickoff the NEXT encoding event in the list.
 			item.EncodingCanceled += new EventHandler(CurrentEncodeItem_EncodingCanceled);
 			item.EncodingCompleted += new EventHandler(CurrentEncodeItem_EncodingCompleted);
 
-			// Start it.
-			item.Encode();
+			// Start it. An item that cannot start has logged why, and is skipped like a finished one.
+			try {
+				item.Encode();
+			} catch (Exception) {
+				CurrentEncodeItem_EncodingCompleted(item, EventArgs.Empty);
+			}
 		}
 
 		/// <summary>
@@ -293,13 +305,14 @@ namespace Norvovio.EncoderBot {
 				// Pull the current one off..
 				EncodeItem nextItem = _encodingQueue.Peek() as EncodeItem;
 
-				// Start it up...
-				EncodeFile(nextItem);
 				// Incremented before NextItem fires, so handlers read the new position. For
 				// example, when the 2nd of 6 starts, they see 2.
 				_currentFilePosition++;
 
 				OnNextItem(new EncodeEventArgs(nextItem));
+
+				// Start it up, after NextItem, so that an item skipped at once is reported in order.
+				EncodeFile(nextItem);
 			} else {
 				// Done!..
 				_encoding = false;
@@ -315,7 +328,7 @@ namespace Norvovio.EncoderBot {
 		/// Fires the event to indicate that we have moved onto the next item.
 		/// </summary>
 		protected void OnNextItem(EncodeEventArgs e) {
-			// Raised after the next item has already started encoding.
+			// Raised just before the next item starts encoding.
 			FireEvent(this.NextItem,e);
 		}
 
