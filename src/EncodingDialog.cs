@@ -53,8 +53,8 @@ namespace Norvovio.EncoderBot {
 
 			// Register our encoding progress.
 			_encodingManager.Completed += new EncodeEventHandler(EncodingManager_Completed);
-			// These handlers run on whatever thread the manager raises its events on, and not
-			// necessarily the UI thread.
+			// The manager raises its events on whatever thread it runs on, so these handlers move
+			// over to the UI thread before they touch the controls.
 			_encodingManager.Canceled += new EncodeEventHandler(EncodingManager_Canceled);
 			_encodingManager.NextItem += new EncodeEventHandler(EncodingManager_NextItem);
 		}
@@ -100,8 +100,9 @@ namespace Norvovio.EncoderBot {
 			// Build the list on async.
 			MethodInvoker buildQueueInvoker = new MethodInvoker(_encodingManager.LoadEncodingQueue);
 			// BeginInvoke runs LoadEncodingQueue on a thread-pool thread, and BeginEncoding is
-			// called on that same thread once the queue is built.
-			buildQueueInvoker.BeginInvoke(new AsyncCallback(BeginEncoding),null);
+			// called on that same thread once the queue is built, with the invoker to end it on
+			// the UI thread.
+			buildQueueInvoker.BeginInvoke(new AsyncCallback(BeginEncoding),buildQueueInvoker);
 			
 			// Pass to the root.
 			base.OnLoad(e);
@@ -122,8 +123,30 @@ namespace Norvovio.EncoderBot {
 		/// </summary>
 		/// <param name="ar">The async result.</param>
 		private void BeginEncoding(IAsyncResult ar) {
+			// Called on the thread-pool thread that built the queue, perhaps while the dialog is
+			// still loading, so the thread is tested rather than InvokeRequired.
+			if (System.Threading.Thread.CurrentThread.IsThreadPoolThread) {
+				BeginInvoke(new AsyncCallback(BeginEncoding), new object[] {ar});
+				return;
+			}
+			try {
+				// Throws what LoadEncodingQueue threw.
+				((MethodInvoker)ar.AsyncState).EndInvoke(ar);
+			} catch (Exception e) {
+				// Once the user has canceled, the run is over and the error is of no use.
+				if (!_canceled) {
+					ExceptionUtilities.DisplayException("Received the following exception while building the encoding queue.", e);
+					Close();
+				}
+				return;
+			}
 			// If the user canceled then don't do anything.
 			if (!_canceled) {
+				// When no item could be queued (the log tells why), the run is over at once.
+				if (_encodingManager.CurrentEncodeItem == null) {
+					EncodingManager_Completed(_encodingManager, new EncodeEventArgs(null));
+					return;
+				}
 				// Setup our current file information.
 				UpdateCurrentFileInformation();
 
@@ -299,6 +322,7 @@ namespace Norvovio.EncoderBot {
 			LogViewer viewer = new LogViewer();
 			// Modal over this dialog, so the log stays open until the viewer is closed.
 			viewer.ShowDialog();
+			viewer.Dispose();
 		}
 
 		/// <summary>
@@ -307,8 +331,12 @@ namespace Norvovio.EncoderBot {
 		/// <param name="sender">The object sending the event (the button).</param>
 		/// <param name="e">Args for the event.</param>
 		private void ButtonCancel_Click(object sender, EventArgs e) {
-			// Tell the manager to cancel.
-			_encodingManager.CancelEncoding();
+			// Flag it to indicate we have canceled, as a key press does.
+			_canceled = true;
+			// Tell the manager to cancel, unless a key press has already ended the run and
+			// SetDoneState has let go of the manager.
+			if (_encodingManager != null)
+				_encodingManager.CancelEncoding();
 		}
 
 		/// <summary>
@@ -317,6 +345,11 @@ namespace Norvovio.EncoderBot {
 		/// <param name="sender">An EncodeItem class that was updated.</param>
 		/// <param name="e">Event args for the event</param>
 		private void CurrentFile_ProgressUpdated(object sender, EventArgs e) {
+			// The item's timer raises this on a thread-pool thread.
+			if (InvokeRequired) {
+				BeginInvoke(new EventHandler(CurrentFile_ProgressUpdated), new object[] {sender, e});
+				return;
+			}
 			// Ceiling rounds up, so 0.2 percent shows as 1. The bar keeps its default range of 0
 			// to 100, so the value must stay within it.
 			_progressBarCurrentFile.Value = (int)Math.Ceiling(((EncodeItem)sender).PercentComplete);
@@ -328,6 +361,10 @@ namespace Norvovio.EncoderBot {
 		/// <param name="sender">The EncodingManager that sent the event.</param>
 		/// <param name="e">Event args that accompany the event.</param>
 		private void EncodingManager_NextItem(object sender, EncodeEventArgs e) {
+			if (InvokeRequired) {
+				BeginInvoke(new EncodeEventHandler(EncodingManager_NextItem), new object[] {sender, e});
+				return;
+			}
 			// Update the window.
 			UpdateCurrentFileInformation();
 		}
@@ -338,7 +375,11 @@ namespace Norvovio.EncoderBot {
 		/// <param name="sender">The EncodingManager that sent the event.</param>
 		/// <param name="e">Event args that accompany the event.</param>
 		private void EncodingManager_Completed(object sender, EncodeEventArgs e) {
-			// Called only after the last item has finished and been dequeued.
+			if (InvokeRequired) {
+				BeginInvoke(new EncodeEventHandler(EncodingManager_Completed), new object[] {sender, e});
+				return;
+			}
+			// Called after the last item has finished and been dequeued, or when nothing was queued.
 			UpdateStatus("Idle - Encoding Completed!");
 			// The encoding is complete.
 			_progressBarCurrentFile.Value = 100;
@@ -353,6 +394,10 @@ namespace Norvovio.EncoderBot {
 		/// <param name="sender">The EncodingManager that sent the event.</param>
 		/// <param name="e">Event args that accompany the event.</param>
 		private void EncodingManager_Canceled(object sender, EncodeEventArgs e) {
+			if (InvokeRequired) {
+				BeginInvoke(new EncodeEventHandler(EncodingManager_Canceled), new object[] {sender, e});
+				return;
+			}
 			UpdateStatus("Idle - Canceled By User");
 			// The bar resets to 0 on cancel, while on completion it is set to 100.
 			_progressBarCurrentFile.Value = 0;
