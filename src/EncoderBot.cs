@@ -234,6 +234,7 @@ namespace Norvovio.EncoderBot
 		{
 			LogViewer logViewer = new LogViewer();						
 			logViewer.ShowDialog();
+			logViewer.Dispose();
 		}
 		#endregion				
 	
@@ -265,7 +266,7 @@ namespace Norvovio.EncoderBot
 				// This picks a neighbouring item to select after removal so that Remove can be
 				// pressed again. When the old index is past the new end, the last item is
 				// selected.
-				if (tempSelectedIndex == 0 && listBox.Items.Count > 1)
+				if (tempSelectedIndex == 0 && listBox.Items.Count > 0)
 					listBox.SelectedIndex = 0;
 				else if (tempSelectedIndex > listBox.Items.Count - 1)
 					listBox.SelectedIndex = listBox.Items.Count - 1;
