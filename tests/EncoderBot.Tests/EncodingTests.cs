@@ -48,6 +48,20 @@ namespace Norvovio.EncoderBot.Tests
 			}
 		}
 
+		/// <summary>
+		/// Runs the action while a folder stands where the log file goes, so that the log cannot be opened.
+		/// </summary>
+		private static void WhileTheLogCannotBeOpened(Action action)
+		{
+			File.Delete(EncodingLog.LogFilePath);
+			Directory.CreateDirectory(EncodingLog.LogFilePath);
+			try {
+				action();
+			} finally {
+				Directory.Delete(EncodingLog.LogFilePath);
+			}
+		}
+
 		private static string Status(Form dialog)
 		{
 			return User.Find<Label>(dialog, "_labelStatus").Text;
@@ -129,13 +143,9 @@ namespace Norvovio.EncoderBot.Tests
 		public void EncodeShowsTheErrorWhenTheLogCannotBeOpened()
 		{
 			List<string> messages = new List<string>();
-			File.Delete(EncodingLog.LogFilePath);
-			Directory.CreateDirectory(EncodingLog.LogFilePath);
-			try {
+			WhileTheLogCannotBeOpened(delegate {
 				EncodeFromMainWindow(new[] { NewFile("a.avi", 1000) }, User.ReadMessage(messages));
-			} finally {
-				Directory.Delete(EncodingLog.LogFilePath);
-			}
+			});
 
 			Assert.Equal(new[] { "EncoderBot: Received the following exception while building the encoding queue.\n\nUnable to open the log file: " + EncodingLog.LogFilePath }, messages);
 		}
@@ -237,13 +247,7 @@ namespace Norvovio.EncoderBot.Tests
 		public void QueueIsNotBuiltWhileTheLogCannotBeOpenedAndIsOnceItCan()
 		{
 			EncodingManager manager = new EncodingManager(new ArrayList { NewFile("a.avi", 1000) }, new ArrayList { _profile1 }, Folder);
-			File.Delete(EncodingLog.LogFilePath);
-			Directory.CreateDirectory(EncodingLog.LogFilePath);
-			try {
-				Assert.Throws<IOException>(manager.LoadEncodingQueue);
-			} finally {
-				Directory.Delete(EncodingLog.LogFilePath);
-			}
+			WhileTheLogCannotBeOpened(delegate { Assert.Throws<IOException>(manager.LoadEncodingQueue); });
 			manager.LoadEncodingQueue();
 			EncodingLog.FinalizeLog();
 
