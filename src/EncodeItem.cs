@@ -9,7 +9,7 @@ namespace Norvovio.EncoderBot
 	/// <summary>
 	/// Encapsulates a source file to be encoded
 	/// </summary>
-	public partial class EncodeItem
+	public class EncodeItem
 	{
 		#region Fields
 		private string _sourcePath;
@@ -108,11 +108,11 @@ namespace Norvovio.EncoderBot
 			// encodingTime is a decimal containing the amount of elapsed encoding time (in seconds)
 			// duration is an int containing the total duration time of the file being encoded (in mSec)
 			_percentageComplete = Math.Ceiling((Convert.ToDouble(stats.EncodingTime * 10) 
-				/ (_encoderVideoSource.Duration / 1000)) * (double)100);
+				/ (_encoderVideoSource.Duration / 1000)) * 100);
 
 			// no encoding should take longer than 100%
-			if (_percentageComplete > (double)100)
-				_percentageComplete = (double)100;
+			if (_percentageComplete > 100)
+				_percentageComplete = 100;
 			
 			OnEncodingProgressUpdated(new EventArgs());
 		}
@@ -184,11 +184,6 @@ namespace Norvovio.EncoderBot
 		/// <returns>A full output path with file name properly constructed based on inputs</returns>
 		protected string CreateOutputPathFromProfile(string outputDirectory)
 		{
-			// Only the two names below feed the output path; these FileInfo objects are not used
-			// further.
-			FileInfo sourceFileInfo		= new FileInfo(_sourcePath);
-			FileInfo profileFileInfo	= new FileInfo(_profilePath);
-			
 			string sourceFileName	= Path.GetFileNameWithoutExtension(_sourcePath);
 			string profileName		= Path.GetFileNameWithoutExtension(_profilePath);
 			
