@@ -78,12 +78,14 @@ namespace Norvovio.EncoderBot.Tests
 			string a = NewFile("a.avi", 150000), b = NewFile("b.avi", 120000);
 			List<string> statuses = new List<string>();
 			int progress = 0;
+			Func<Form, bool> done = DoneWhenIdle(delegate(string status) {
+				if (statuses.LastOrDefault() != status)
+					statuses.Add(status);
+			});
 			EncodeFromMainWindow(new[] { a, b }, delegate(Form dialog) {
-				if (statuses.LastOrDefault() != Status(dialog))
-					statuses.Add(Status(dialog));
 				if (Status(dialog).StartsWith("Encoding"))
 					progress = Math.Max(progress, User.Find<ProgressBar>(dialog, "_progressBarCurrentFile").Value);
-				return Status(dialog).StartsWith("Idle") && User.Click(dialog, "_buttonDone");
+				return done(dialog);
 			});
 
 			Assert.Equal(new[] { "Encoding file 1 of 4...", "Encoding file 2 of 4...", "Encoding file 3 of 4...", "Encoding file 4 of 4...", "Idle - Encoding Completed!" },
@@ -103,11 +105,11 @@ namespace Norvovio.EncoderBot.Tests
 			string a = NewFile("a.avi", 300000);
 			bool clicked = false;
 			string status = null;
+			Func<Form, bool> done = DoneWhenIdle(s => status = s);
 			EncodeFromMainWindow(new[] { a }, delegate(Form dialog) {
-				status = Status(dialog);
-				if (!clicked && status.StartsWith("Encoding file 1"))
+				if (!clicked && Status(dialog).StartsWith("Encoding file 1"))
 					clicked = User.Click(dialog, "_buttonCancel");
-				return status.StartsWith("Idle") && User.Click(dialog, "_buttonDone");
+				return done(dialog);
 			});
 
 			Assert.Equal("Idle - Canceled By User", status);
